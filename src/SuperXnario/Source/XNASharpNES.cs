@@ -53,7 +53,7 @@ namespace XNASharpNES
 
         float elapsedTimeReset = 0;
         float startTimer = 0;
-        bool starPressed = false;
+        bool startPressed = false;
 
         Texture2D coverUp;
         Vector2 coverUpPosition;
@@ -235,7 +235,7 @@ namespace XNASharpNES
 
                 if (ispadStart(pos) && elapsedTimeReset > 5.6f)
                 {
-                    starPressed = true;
+                    startPressed = true;
                     this.myEngine.myJoypad.BUTTON_START = true;
                 }
 
@@ -283,13 +283,13 @@ namespace XNASharpNES
         {
             UpdateTouchInputs();
 
-            if (starPressed == false)
+            if (startPressed == false)
             {
                 elapsedTimeReset += (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (elapsedTimeReset > 10.5f)
                 {
                     myEngine.StartCart();
-                    starPressed = false;
+                    startPressed = false;
                     elapsedTimeReset = 0;
                     startTimer = 0;
                 }
@@ -305,7 +305,7 @@ namespace XNASharpNES
                 if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
                 {
                     myEngine.StartCart();
-                    starPressed = false;
+                    startPressed = false;
                     elapsedTimeReset = 0;
                     startTimer = 0;
                     return;
@@ -335,7 +335,7 @@ namespace XNASharpNES
 
             spriteBatch.Draw(va, screenRectangle, Color.White);
             
-            if (starPressed)
+            if (startPressed)
             {
                 spriteBatch.Draw(HUD, cachedHUDRect, null, white);
                 spriteBatch.Draw(HUD3, cachedHUDRect3, null, white);
@@ -347,7 +347,7 @@ namespace XNASharpNES
            
             spriteBatch.End();
 
-            if (starPressed == false || (starPressed == true &&  startTimer < 3.5))
+            if (startPressed == false || (startPressed == true &&  startTimer < 3.5))
             { 
             spriteBatch.Begin();
             
