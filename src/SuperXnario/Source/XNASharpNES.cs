@@ -68,9 +68,9 @@ namespace XNASharpNES
         SpriteFont sf;
         FrameRateCounter fps;
 
-        Texture2D va;
+        Texture2D screenTexture;
 
-        bool da = false;
+        bool cartLoaded = false;
         #endregion
         
         public SharpNES()
@@ -134,7 +134,7 @@ namespace XNASharpNES
 
             screenRectangle = new Rectangle(0, 0, this.graphics.PreferredBackBufferWidth, this.graphics.PreferredBackBufferHeight);
 
-            va = new Texture2D(this.graphics.GraphicsDevice, 256, 240, false, SurfaceFormat.Bgr565);
+            screenTexture = new Texture2D(this.graphics.GraphicsDevice, 256, 240, false, SurfaceFormat.Bgr565);
 
             LoadFonts();
         }
@@ -328,12 +328,12 @@ namespace XNASharpNES
 
         private void DrawGame()
         {
-            this.va.SetData<short>(this.myEngine.myPPU.offscreenBuffer);
+            this.screenTexture.SetData<short>(this.myEngine.myPPU.offscreenBuffer);
            
             //spritebatch
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-            spriteBatch.Draw(va, screenRectangle, Color.White);
+            spriteBatch.Draw(screenTexture, screenRectangle, Color.White);
             
             if (startPressed)
             {
@@ -361,10 +361,10 @@ namespace XNASharpNES
 
         private void UpdateMenu()
         {
-            if (da == false)
+            if (cartLoaded == false)
             {
                 LoadCart("Super Contra 7 (Unl) [t1].nes");
-                da = true;
+                cartLoaded = true;
             }
 
         }                                                                                                           
