@@ -89,7 +89,7 @@ namespace XNASharpNES
             int i = 0;
             while (i < files.Count)
             {
-                if (!files[i].ToString().EndsWith(".nes"))
+                if (!files[i].EndsWith(".nes"))
                 {
                     files.RemoveAt(i);
                 }
@@ -370,9 +370,7 @@ namespace XNASharpNES
         }                                                                                                           
         private string LoadRomName()
         {
-            string loadedRomName = string.Empty;
-        
-            return loadedRomName;
+            return string.Empty;
         }
 
         private void LoadCart(string filename)
